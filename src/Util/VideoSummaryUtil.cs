@@ -54,6 +54,8 @@ namespace VSM.Util
                 // entities or files while being read.
                 readerSettings.DtdProcessing = DtdProcessing.Prohibit;
                 readerSettings.XmlResolver = null;
+                // The reader closes the file too, so a document that fails to load leaves no open handle.
+                readerSettings.CloseInput = true;
                 using (XmlReader reader = XmlReader.Create(fs, readerSettings))
                 {
                     retSessionInfo = (SessionInfo) sessionInfoSerializer.Deserialize(reader);
