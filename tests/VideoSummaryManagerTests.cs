@@ -127,6 +127,17 @@ namespace VSM.Tests
         }
 
         [Fact]
+        public void AnUnreadableSessionInfoIsNullAndTheSessionStillSaves()
+        {
+            string name = CreateSession(0, 30);
+            File.WriteAllText(Path.Combine(SessionDir(name), "SessionInfo.xml"), "<SessionInfo>");
+            Assert.Null(Manager.GetSessionInfo(name));
+
+            Assert.Equal(ResultCode.SUCCESS_OK, Manager.SetOSD(true));
+            Assert.True(Manager.GetSessionInfo(name).IsOSD);
+        }
+
+        [Fact]
         public void StartSummaryAsksOnlyForMetaThatIsNotCached()
         {
             CreateSession(0, 30);
@@ -277,6 +288,11 @@ namespace VSM.Tests
             Assert.True(File.Exists(Path.Combine(WorkDir, "in", "summary.sec")));
             Assert.True(File.Exists(Path.Combine(WorkDir, "in", "summary.exe")));
             Assert.Equal(ResultCode.WARNING_ALREADY_STOP, Manager.CancelSessionExport());
+
+            TaskCompletionSource<ResultCode> error = new TaskCompletionSource<ResultCode>();
+            Manager.CallbackError += (code, msg) => error.TrySetResult(code);
+            Assert.Equal(ResultCode.SUCCESS_OK, Manager.ExportResultVideo(Path.Combine(WorkDir, "missing") + "\\summary.sec", viewer));
+            Assert.Equal(ResultCode.ERROR_EXPORT_SEC_FAIL, Wait(error));
         }
 
         [Fact]

@@ -14,12 +14,18 @@ namespace VSM.Cache
     /// </summary>
     public static class VSMCacheManager
     {
+        // GetStringOfDateTime이 쓰는 형식.
+        private const string DATE_TIME_FORMAT = "yyyyMMddHHmmss";
+        // 파일 이름에서 시작, 종료 시간을 구하지 못했을 때의 값.
+        private static readonly DateTime PARSE_FAIL_START_TIME = new DateTime(1, 1, 1, 0, 0, 0);
+        private static readonly DateTime PARSE_FAIL_END_TIME = new DateTime(9999, 9, 9, 9, 9, 9);
+
         /// <summary>
         /// GetStringOfDateTime으로 만든 문자열(yyyyMMddHHmmss)을 DateTime으로 바꾸어 주는 Method.
         /// </summary>
         public static DateTime StringToDateTime(string dateString)
         {
-            return DateTime.ParseExact(dateString, "yyyyMMddHHmmss", CultureInfo.InvariantCulture);
+            return DateTime.ParseExact(dateString, DATE_TIME_FORMAT, CultureInfo.InvariantCulture);
         }
 
         /// <summary>
@@ -27,13 +33,7 @@ namespace VSM.Cache
         /// </summary>
         public static DateTime GetStartTime(string filePath)
         {
-            DateTime startTime;
-            string[] timeFields = GetTimeFields(filePath);
-            if (timeFields == null || !DateTime.TryParseExact(timeFields[0], "yyyyMMddHHmmss", CultureInfo.InvariantCulture, DateTimeStyles.None, out startTime))
-            {
-                return new DateTime(1, 1, 1, 0, 0, 0);
-            }
-            return startTime;
+            return GetTimeOfField(filePath, 0, PARSE_FAIL_START_TIME);
         }
 
         /// <summary>
@@ -41,13 +41,7 @@ namespace VSM.Cache
         /// </summary>
         public static DateTime GetEndTime(string filePath)
         {
-            DateTime endTime;
-            string[] timeFields = GetTimeFields(filePath);
-            if (timeFields == null || !DateTime.TryParseExact(timeFields[1], "yyyyMMddHHmmss", CultureInfo.InvariantCulture, DateTimeStyles.None, out endTime))
-            {
-                return new DateTime(9999, 9, 9, 9, 9, 9);
-            }
-            return endTime;
+            return GetTimeOfField(filePath, 1, PARSE_FAIL_END_TIME);
         }
 
         /// <summary>
@@ -161,6 +155,20 @@ namespace VSM.Cache
         }
 
         /// <summary>
+        /// 파일 이름의 fieldIndex 번째 시간 필드(0: 시작, 1: 종료)를 DateTime으로 return. 실패시 failTime.
+        /// </summary>
+        private static DateTime GetTimeOfField(string filePath, int fieldIndex, DateTime failTime)
+        {
+            DateTime time;
+            string[] timeFields = GetTimeFields(filePath);
+            if (timeFields == null || !DateTime.TryParseExact(timeFields[fieldIndex], DATE_TIME_FORMAT, CultureInfo.InvariantCulture, DateTimeStyles.None, out time))
+            {
+                return failTime;
+            }
+            return time;
+        }
+
+        /// <summary>
         /// TimeSec으로 index되는 배열에서 timeSec 위치에 파일의 구간 정보("시작_종료")를 담아 return.
         /// </summary>
         private static string[] GetTimeSecInfo(string fileName, TimeSec timeSec)
@@ -201,7 +209,7 @@ namespace VSM.Cache
                 }
                 DateTime startTime = GetStartTime(timeSecInfo);
                 DateTime endTime = GetEndTime(timeSecInfo);
-                if (startTime.CompareTo(new DateTime(1, 1, 1, 0, 0, 0)) == 0 || endTime.CompareTo(new DateTime(9999, 9, 9, 9, 9, 9)) == 0)
+                if (startTime == PARSE_FAIL_START_TIME || endTime == PARSE_FAIL_END_TIME)
                 {
                     continue;
                 }
