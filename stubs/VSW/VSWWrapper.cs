@@ -104,10 +104,6 @@ namespace VSW
         {
             lock (syncRoot)
             {
-                if (summaryCancel != null)
-                {
-                    summaryCancel.Cancel();
-                }
                 ResetSummary();
                 resultPath = dirPath;
                 string[] resultFiles = Directory.Exists(dirPath) ? Directory.GetFiles(dirPath, "*.data") : new string[0];
@@ -242,14 +238,9 @@ namespace VSW
             }
             StartThread(() =>
             {
-                for (int step = 1; step <= WORK_STEPS; step++)
+                if (!RunSteps(token, WORK_STEPS, step => Raise(ProgressMetaEvent, 100.0f * step / WORK_STEPS)))
                 {
-                    Thread.Sleep(WORK_STEP_MS);
-                    if (token.IsCancellationRequested)
-                    {
-                        return;
-                    }
-                    Raise(ProgressMetaEvent, 100.0f * step / WORK_STEPS);
+                    return;
                 }
                 CompleteDelegate complete = CompleteMetaEvent;
                 if (!token.IsCancellationRequested && complete != null)
@@ -335,15 +326,13 @@ namespace VSW
             }
             StartThread(() =>
             {
-                for (int step = 1; step <= WORK_STEPS; step++)
-                {
-                    Thread.Sleep(WORK_STEP_MS);
-                    if (token.IsCancellationRequested)
+                if (!RunSteps(token, WORK_STEPS, step =>
                     {
-                        return;
-                    }
-                    producedLength = summaryLength * step / WORK_STEPS;
-                    Raise(ProgressSummaryEvent, producedLength);
+                        producedLength = summaryLength * step / WORK_STEPS;
+                        Raise(ProgressSummaryEvent, producedLength);
+                    }))
+                {
+                    return;
                 }
                 try
                 {
@@ -367,7 +356,6 @@ namespace VSW
         {
             lock (syncRoot)
             {
-                summaryCancel.Cancel();
                 ResetSummary();
             }
             return ResultCode.SUCCESS_OK;
@@ -446,14 +434,10 @@ namespace VSW
             {
                 try
                 {
-                    for (int step = 1; step < WORK_STEPS; step++)
+                    // the last step, 1.0, follows the writes
+                    if (!RunSteps(cancel.Token, WORK_STEPS - 1, step => Raise(ProgressExportEvent, (float)step / WORK_STEPS)))
                     {
-                        Thread.Sleep(WORK_STEP_MS);
-                        if (cancel.IsCancellationRequested)
-                        {
-                            return;
-                        }
-                        Raise(ProgressExportEvent, (float)step / WORK_STEPS);
+                        return;
                     }
                     File.Copy(resultFiles[0], destPath, true);
                     File.Copy(viewerPath, Path.ChangeExtension(destPath, ".exe"), true);
@@ -496,8 +480,15 @@ namespace VSW
         }
         #endregion
 
+        /// <summary>
+        /// Stops the meta parsing and production that run, and forgets the summary.
+        /// </summary>
         private void ResetSummary()
         {
+            if (summaryCancel != null)
+            {
+                summaryCancel.Cancel();
+            }
             metaTimeList = new List<TimeSection>();
             videoFileList = new List<string>();
             finishedChunkList = new List<TimeSection>();
@@ -570,6 +561,23 @@ namespace VSW
             {
                 error(result, errorMsg);
             }
+        }
+
+        /// <summary>
+        /// Works in count steps, reporting each; false when cancelled on the way.
+        /// </summary>
+        private static bool RunSteps(CancellationToken token, int count, Action<int> report)
+        {
+            for (int step = 1; step <= count; step++)
+            {
+                Thread.Sleep(WORK_STEP_MS);
+                if (token.IsCancellationRequested)
+                {
+                    return false;
+                }
+                report(step);
+            }
+            return true;
         }
 
         private static void StartThread(ThreadStart work)
