@@ -113,6 +113,7 @@ namespace VSM.Tests
             string name = Summarize(0, 30, 10);
             Manager.CloseSession();
 
+            Assert.Equal(ResultCode.ERROR_FAIL, Manager.SetSession("CAM1_x"));
             Assert.Equal(ResultCode.SUCCESS_OK, Manager.SetSession(name));
             Assert.Equal(3000, Manager.GetSessionInfo(name).SummaryLength);
             Assert.True(Directory.Exists(Manager.GetSessionPath(name) + name));
@@ -218,6 +219,7 @@ namespace VSM.Tests
             Assert.Equal(ResultCode.SUCCESS_OK, Manager.CancelSummary());
             Assert.Single(Directory.GetFiles(SessionDir(name), "*.data"));
             Assert.False(Directory.Exists(SessionDir(name + "_backup")));
+            Assert.True(File.Exists(CachePath("Meta", Span(0, 30))));
         }
 
         [Fact]

@@ -109,15 +109,14 @@ namespace VSM.Cache
             int overlapTrackId = VideoSummaryUtil.GetOverlapTrackIdFromSessionName(sessionName);
             TimeSection sessionTimeSection = VideoSummaryUtil.GetTotalTimeFromSessionName(sessionName);
 
-            // 자신의 backup 폴더는 다른 세션이 아니다.
+            // 자신의 backup 폴더는 다른 세션으로 센다. 취소하면 그 결과가 복원되어 원본을 계속 쓴다.
             List<TimeSection> otherSessionTimeList = new List<TimeSection>();
             string sessionCamDirPath = string.Format("{0}{1}\\", videoSummaryDirPath, camDirName);
             if (Directory.Exists(sessionCamDirPath))
             {
                 foreach (DirectoryInfo dirInfo in new DirectoryInfo(sessionCamDirPath).GetDirectories())
                 {
-                    if (dirInfo.Name.Equals(sessionName) || dirInfo.Name.Equals(sessionName + "_backup")
-                        || VideoSummaryUtil.GetOverlapTrackIdFromSessionName(dirInfo.Name) != overlapTrackId)
+                    if (dirInfo.Name.Equals(sessionName) || VideoSummaryUtil.GetOverlapTrackIdFromSessionName(dirInfo.Name) != overlapTrackId)
                     {
                         continue;
                     }

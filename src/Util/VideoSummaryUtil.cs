@@ -233,9 +233,8 @@ namespace VSM.Util
         {
             int retNum = int.MinValue;
             string[] subStrList = sessionName.Split('_');
-            // Index 3 throws IndexOutOfRangeException for names with fewer than four fields. That
-            // exception is outside the try, so it reaches the caller instead of returning -1.
-            string numStr = subStrList[3];
+            // A name with fewer than four fields has no Overlap Track Id field, and gives -1 below.
+            string numStr = subStrList.Length > 3 ? subStrList[3] : null;
 
             if (string.IsNullOrEmpty(numStr))
             {
