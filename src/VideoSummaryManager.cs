@@ -463,8 +463,8 @@ namespace VSM
             BUFFERING
         }
 
-        private VSM_State VSMState = VSM_State.IDLE;
-        private Play_State PlayState = Play_State.IDLE;
+        private volatile VSM_State VSMState = VSM_State.IDLE;
+        private volatile Play_State PlayState = Play_State.IDLE;
         private TimeSpan SummaryProgressValue = new TimeSpan();
         private TimeSpan EscapeBufferingProgressValue = new TimeSpan();
         #endregion
@@ -716,14 +716,14 @@ namespace VSM
                 if (arrChunkTime == null || arrChunkTime.Count() != nChunkCount * 2)
                 {
                     // GetChunkArray Error!!!
-                    CallbackErrorfromVSL(ResultCode.ERROR_FAIL, "GetChunkArray Error!!!");
+                    CallbackErrorfromVSL?.Invoke(ResultCode.ERROR_FAIL, "GetChunkArray Error!!!");
                     return;
                 }
             }
             catch (Exception ex)
             {
                 Trace.WriteLine("[VSM][CompleteMetaCallback][VSWGetChunk] " + ex.ToString());
-                CallbackErrorfromVSL(ResultCode.ERROR_FAIL, string.Format("[VSM][CompleteMetaCallback][VSWGetChunk] " + ex.ToString()));
+                CallbackErrorfromVSL?.Invoke(ResultCode.ERROR_FAIL, string.Format("[VSM][CompleteMetaCallback][VSWGetChunk] " + ex.ToString()));
                 return;
             }
 
@@ -748,7 +748,7 @@ namespace VSM
                 catch (Exception ex)
                 {
                     Trace.WriteLine("[VSM][CompleteMetaCallback][SendVideoFile][MakeChunkList] " + ex.ToString());
-                    CallbackErrorfromVSL(ResultCode.ERROR_FAIL, string.Format("[VSM][CompleteMetaCallback][SendVideoFile][MakeChunkList] " + ex.ToString()));
+                    CallbackErrorfromVSL?.Invoke(ResultCode.ERROR_FAIL, string.Format("[VSM][CompleteMetaCallback][SendVideoFile][MakeChunkList] " + ex.ToString()));
                     return;
                 }
 
@@ -777,7 +777,7 @@ namespace VSM
                     catch (Exception ex)
                     {
                         Trace.WriteLine("[VSM][CompleteMetaCallback][SendVideoFile][SendCacheVideoFile][GetFilePathList] " + ex.ToString());
-                        CallbackErrorfromVSL(ResultCode.ERROR_FAIL, string.Format("[VSM][CompleteMetaCallback][SendVideoFile][SendCacheVideoFile][GetFilePathList] " + ex.ToString()));
+                        CallbackErrorfromVSL?.Invoke(ResultCode.ERROR_FAIL, string.Format("[VSM][CompleteMetaCallback][SendVideoFile][SendCacheVideoFile][GetFilePathList] " + ex.ToString()));
                         return;
                     }
                     try
@@ -804,14 +804,14 @@ namespace VSM
                     catch (Exception ex)
                     {
                         Trace.WriteLine("[VSM][CompleteMetaCallback][SendVideoFile][SendCacheVideoFile][VSWAddVideoFile] " + ex.ToString());
-                        CallbackErrorfromVSL(ResultCode.ERROR_FAIL, string.Format("[VSM][CompleteMetaCallback][SendVideoFile][SendCacheVideoFile][VSWAddVideoFile] " + ex.ToString()));
+                        CallbackErrorfromVSL?.Invoke(ResultCode.ERROR_FAIL, string.Format("[VSM][CompleteMetaCallback][SendVideoFile][SendCacheVideoFile][VSWAddVideoFile] " + ex.ToString()));
                         return;
                     }
                 }
                 catch (Exception ex)
                 {
                     Trace.WriteLine("[VSM][CompleteMetaCallback][SendVideoFile][SendCacheVideoFile] " + ex.ToString());
-                    CallbackErrorfromVSL(ResultCode.ERROR_FAIL, string.Format("[VSM][CompleteMetaCallback][SendVideoFile][SendCacheVideoFile] " + ex.ToString()));
+                    CallbackErrorfromVSL?.Invoke(ResultCode.ERROR_FAIL, string.Format("[VSM][CompleteMetaCallback][SendVideoFile][SendCacheVideoFile] " + ex.ToString()));
                     return;
                 }
 
@@ -845,14 +845,14 @@ namespace VSM
                 catch (Exception ex)
                 {
                     Trace.WriteLine("[VSM][CompleteMetaCallback][SendVideoFile][RequestVideoList] " + ex.ToString());
-                    CallbackErrorfromVSL(ResultCode.ERROR_FAIL, string.Format("[VSM][CompleteMetaCallback][SendVideoFile][RequestVideoList] " + ex.ToString()));
+                    CallbackErrorfromVSL?.Invoke(ResultCode.ERROR_FAIL, string.Format("[VSM][CompleteMetaCallback][SendVideoFile][RequestVideoList] " + ex.ToString()));
                     return;
                 }
             }
             catch (Exception ex)
             {
                 Trace.WriteLine("[VSM][CompleteMetaCallback][SendVideoFile] " + ex.ToString());
-                CallbackErrorfromVSL(ResultCode.ERROR_FAIL, string.Format("[VSM][CompleteMetaCallback][SendVideoFile] " + ex.ToString()));
+                CallbackErrorfromVSL?.Invoke(ResultCode.ERROR_FAIL, string.Format("[VSM][CompleteMetaCallback][SendVideoFile] " + ex.ToString()));
                 return;
             }
 
@@ -926,7 +926,7 @@ namespace VSM
             catch (Exception ex)
             {
                 Trace.WriteLine("[VSM][CompleteMetaCallback][VSWGetSummaryLength] " + ex.ToString());
-                CallbackErrorfromVSL(ResultCode.ERROR_FAIL, string.Format("[VSM][CompleteMetaCallback][VSWGetSummaryLength] " + ex.ToString()));
+                CallbackErrorfromVSL?.Invoke(ResultCode.ERROR_FAIL, string.Format("[VSM][CompleteMetaCallback][VSWGetSummaryLength] " + ex.ToString()));
                 return;
             }
 
@@ -944,7 +944,7 @@ namespace VSM
             catch (Exception ex)
             {
                 Trace.WriteLine("[VSM][CompleteMetaCallback][SaveCurrentSessionInfo] " + ex.ToString());
-                CallbackErrorfromVSL(ResultCode.ERROR_FAIL, string.Format("[VSM][CompleteMetaCallback][SaveCurrentSessionInfo] " + ex.ToString()));
+                CallbackErrorfromVSL?.Invoke(ResultCode.ERROR_FAIL, string.Format("[VSM][CompleteMetaCallback][SaveCurrentSessionInfo] " + ex.ToString()));
                 return;
             }
         }
@@ -1727,7 +1727,7 @@ namespace VSM
 
                 if (!bResult)
                 {
-                    this.CallbackErrorfromVSL(ResultCode.ERROR_FILE_DELETE_FAIL, "[VSM][Thread_DeleteSession] ERROR : Delete file Fail. (DirPath = " + dirPath + ")");
+                    this.CallbackErrorfromVSL?.Invoke(ResultCode.ERROR_FILE_DELETE_FAIL, "[VSM][Thread_DeleteSession] ERROR : Delete file Fail. (DirPath = " + dirPath + ")");
                 }
             }
             catch (Exception ex)
@@ -1875,7 +1875,7 @@ namespace VSM
 
                 if (!bResult)
                 {
-                    this.CallbackErrorfromVSL(ResultCode.ERROR_FILE_DELETE_FAIL, "[VSM][Thread_DeleteAllThread] ERROR : Delete file Fail. (DirPath = " + dirPath + ")");
+                    this.CallbackErrorfromVSL?.Invoke(ResultCode.ERROR_FILE_DELETE_FAIL, "[VSM][Thread_DeleteAllThread] ERROR : Delete file Fail. (DirPath = " + dirPath + ")");
                 }
             }
             catch (Exception ex)
@@ -2157,10 +2157,17 @@ namespace VSM
                     PlayState = Play_State.BUFFERING;
                     while (!isWaitBuffering && !PlaybackWorker.CancellationPending)
                     {
+                        // A summary that is no longer being produced sends no more progress, so
+                        // playback goes on, as CompleteSummaryCallback lets it.
+                        if (VSMState != VSM_State.VIDEO_SUMMARY && PlayState == Play_State.BUFFERING)
+                        {
+                            PlayState = Play_State.PLAY;
+                        }
                         if (PlayState == Play_State.PLAY || PlayState == Play_State.IDLE)
                         {
                             isWaitBuffering = true;
                         }
+                        Thread.Sleep(10);
                     }
                     if (PlaybackWorker.CancellationPending)
                     {
@@ -2752,12 +2759,12 @@ namespace VSM
         /// <returns>준비된 재생 구간 정보들.</returns>
         public List<TimeSection> StartSummary()
         {
-            // The state is set before any work, so the option setters and DeleteAll are refused
-            // from here on.
-            VSMState = VSM_State.VIDEO_SUMMARY;
-
             // Uses CurrentSessionInfo before the null check below, so a session must be open.
             List<TimeSection> requireMetaList = VSMCacheManager.GetTimeSectionList(OriginalCamDirInfo, CurrentSessionInfo.OriginTimeInfo, CurrentSessionInfo.OverlapTrackId, TimeSec.Meta, VSMCacheManager.GetMetaFileTimeSecInfo);
+
+            // The state is set before the session folder is touched, so the option setters and
+            // DeleteAll are refused from here on. Without a session the line above throws first.
+            VSMState = VSM_State.VIDEO_SUMMARY;
             
             if (CurrentSessionInfo != null)
             {
@@ -2787,7 +2794,7 @@ namespace VSM
                                         if (!DeleteFile(file.FullName))
                                         {
                                             Trace.WriteLine("[VSM][StartSummary] failed delete file (FilePath=" + file.FullName + ")");
-                                            this.CallbackErrorfromVSL(ResultCode.ERROR_FILE_DELETE_FAIL, file.FullName);
+                                            this.CallbackErrorfromVSL?.Invoke(ResultCode.ERROR_FILE_DELETE_FAIL, file.FullName);
                                         }
                                     }
                                 }
@@ -2800,13 +2807,17 @@ namespace VSM
                                     if (!DeleteDirectory(backupSessionDirPath))
                                     {
                                         Trace.WriteLine("[VSM][StartSummary] failed delete dir (DirPath=" + backupSessionDirPath + ")");
-                                        this.CallbackErrorfromVSL(ResultCode.ERROR_FILE_DELETE_FAIL, backupSessionDirPath);
+                                        this.CallbackErrorfromVSL?.Invoke(ResultCode.ERROR_FILE_DELETE_FAIL, backupSessionDirPath);
                                     }
                                 }
                             }
                         }
                     }
-                }catch(Exception e){}
+                }catch(Exception e)
+                {
+                    Trace.WriteLine("[VSM][StartSummary] " + e.ToString());
+                    CallbackErrorfromVSL?.Invoke(ResultCode.ERROR_FAIL, "[VSM][StartSummary] " + e.ToString());
+                }
             }
 
             SaveCurrentSessionInfo();
@@ -2853,7 +2864,7 @@ namespace VSM
                         if (!DeleteFolder(currSessionDirPath))
                         {
                             Trace.WriteLine("[VSM][CancelSummary] failed delete dir (DirPath=" + currSessionDirPath + ")");
-                            this.CallbackErrorfromVSL(ResultCode.ERROR_FILE_DELETE_FAIL, currSessionDirPath);
+                            this.CallbackErrorfromVSL?.Invoke(ResultCode.ERROR_FILE_DELETE_FAIL, currSessionDirPath);
                             m_bCancelSummary = false;
                             return ResultCode.ERROR_FAIL;
                         }
@@ -2865,7 +2876,7 @@ namespace VSM
                                 if (!DeleteFolder(backupSessionDirPath))
                                 {
                                     Trace.WriteLine("[VSM][CancelSummary] failed delete dir (DirPath=" + backupSessionDirPath + ")");
-                                    this.CallbackErrorfromVSL(ResultCode.ERROR_FILE_DELETE_FAIL, backupSessionDirPath);
+                                    this.CallbackErrorfromVSL?.Invoke(ResultCode.ERROR_FILE_DELETE_FAIL, backupSessionDirPath);
                                 }
                             }
                             else
@@ -2882,7 +2893,7 @@ namespace VSM
                             if (!DeleteFile(deleteFile))
                             {
                                 Trace.WriteLine("[VSM][CancelSummary] failed delete file (FilePath=" + deleteFile + ")");
-                                this.CallbackErrorfromVSL(ResultCode.ERROR_FILE_DELETE_FAIL, deleteFile);
+                                this.CallbackErrorfromVSL?.Invoke(ResultCode.ERROR_FILE_DELETE_FAIL, deleteFile);
                             }
                         }
                     }
@@ -2942,7 +2953,7 @@ namespace VSM
                     catch (Exception e)
                     {
                         Trace.WriteLine("[VSM][SetMetaDataInfo][File Move] " + e.ToString());
-                        CallbackErrorfromVSL(ResultCode.ERROR_FAIL, string.Format("[VSM][SetMetaDataInfo][File Move] " + e.ToString()));
+                        CallbackErrorfromVSL?.Invoke(ResultCode.ERROR_FAIL, string.Format("[VSM][SetMetaDataInfo][File Move] " + e.ToString()));
                         return ResultCode.ERROR_FAIL;
                     }
                 }
@@ -3014,7 +3025,7 @@ namespace VSM
             catch (Exception e)
             {
                 Trace.WriteLine("[VSM][SetMetaDataInfo][Parsing Meta] " + e.ToString());
-                CallbackErrorfromVSL(ResultCode.ERROR_FAIL, string.Format("[VSM][SetMetaDataInfo][Parsing Meta] " + e.ToString()));
+                CallbackErrorfromVSL?.Invoke(ResultCode.ERROR_FAIL, string.Format("[VSM][SetMetaDataInfo][Parsing Meta] " + e.ToString()));
                 return ResultCode.ERROR_FAIL;
             }
 

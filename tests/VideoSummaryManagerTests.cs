@@ -251,6 +251,19 @@ namespace VSM.Tests
             {
                 Assert.Equal(Enumerable.Range(0, 31).Select(i => i * 100), frames.Where(frame => frame.Item1 == ResultCode.SUCCESS_OK).Select(frame => frame.Item2));
             }
+
+            // The summary completes while the host still handles the frame that asked for buffering.
+            name = CreateSession(40, 70);
+            Assert.Equal(ResultCode.SUCCESS_OK, Manager.SetDensity(10));
+            videoSpans = HandOverMeta(name).Item1;
+            frames = RecordFrames();
+            ManualResetEventSlim completed = new ManualResetEventSlim();
+            Manager.CallbackFrame += (result, time, buffer, width, height, xml) => { if (result == ResultCode.WARNING_WAIT_BUFFERING) completed.Wait(TIMEOUT_MS); };
+            Assert.Equal(ResultCode.SUCCESS_OK, Manager.PlaybackVideoFrame(0, 1.0f));
+            WaitUntil(() => Received(frames, ResultCode.WARNING_WAIT_BUFFERING));
+            HandOverVideoAndComplete(videoSpans);
+            completed.Set();
+            WaitUntil(() => Received(frames, ResultCode.ERROR_NOTIFY_END_FRAME));
         }
 
         [Fact]
