@@ -524,7 +524,7 @@ namespace VSM
         #endregion
 
         #region Playback time/frame ratio
-        const int PLAYBACK_FRAME_PER_SECOND = 10;
+        const int WAIT_INTERVAL_MS = 10;
         const int BUFFERING_DURATION_MS = 10000;
         const int PLAYBACK_TIME_OUT = 200;
         #endregion
@@ -1294,7 +1294,7 @@ namespace VSM
                 // s) before it gives up and reports false.
                 while (File.Exists(aszFilePath) && count < 500)
                 {
-                    System.Threading.Thread.Sleep(PLAYBACK_FRAME_PER_SECOND);
+                    System.Threading.Thread.Sleep(WAIT_INTERVAL_MS);
                     count++;
                 }
                 if(count == 500)
@@ -1335,7 +1335,7 @@ namespace VSM
                     int count = 0;
                     while (File.Exists(filesList) && count < 500)
                     {
-                        System.Threading.Thread.Sleep(PLAYBACK_FRAME_PER_SECOND);
+                        System.Threading.Thread.Sleep(WAIT_INTERVAL_MS);
                         count++;
                     }
                     if (count == 500)
@@ -1366,7 +1366,7 @@ namespace VSM
                 // Waits the same way as for files, up to about 5 s, for the folder to disappear.
                 while (Directory.Exists(aszDirPath) && count2 < 500)
                 {
-                    System.Threading.Thread.Sleep(PLAYBACK_FRAME_PER_SECOND);
+                    System.Threading.Thread.Sleep(WAIT_INTERVAL_MS);
                     count2++;
                 }
                 if (count2 == 500)
@@ -1672,7 +1672,7 @@ namespace VSM
                         }
                         // 폴더 속성을 Normal
                         folder.Attributes = FileAttributes.Normal;
-                        Thread.Sleep(PLAYBACK_FRAME_PER_SECOND);
+                        Thread.Sleep(WAIT_INTERVAL_MS);
                         if (this.CallbackProgressDeleteSessionThread != null)
                         {
                             this.CallbackProgressDeleteSessionThread(count / total);
@@ -1704,7 +1704,7 @@ namespace VSM
                     //세션 폴더 파일 삭제 실패
                 }
 
-                Thread.Sleep(PLAYBACK_FRAME_PER_SECOND);
+                Thread.Sleep(WAIT_INTERVAL_MS);
 
                 // Also removes original files that only this session used. The list is built by
                 // the cache manager from the session path.
@@ -1799,7 +1799,7 @@ namespace VSM
                         }
                         // 폴더 속성을 Normal
                         originalFolder.Attributes = FileAttributes.Normal;
-                        Thread.Sleep(PLAYBACK_FRAME_PER_SECOND);
+                        Thread.Sleep(WAIT_INTERVAL_MS);
 
                         if (this.CallbackProgressDeleteAllThread != null)
                         {
@@ -1820,7 +1820,7 @@ namespace VSM
                         bResult = false;
                         //오리지널 폴더 안에 파일 삭제 실패
                     }
-                    Thread.Sleep(PLAYBACK_FRAME_PER_SECOND);
+                    Thread.Sleep(WAIT_INTERVAL_MS);
 
 
                 }
@@ -1844,7 +1844,7 @@ namespace VSM
                         }
                         // 폴더 속성을 Normal
                         summaryDir.Attributes = FileAttributes.Normal;
-                        Thread.Sleep(PLAYBACK_FRAME_PER_SECOND);
+                        Thread.Sleep(WAIT_INTERVAL_MS);
 
                         if (this.CallbackProgressDeleteAllThread != null)
                         {
@@ -1863,7 +1863,7 @@ namespace VSM
                         bResult = false;
                         //서머리 폴더 안에 파일 삭제 실패
                     }
-                    Thread.Sleep(PLAYBACK_FRAME_PER_SECOND);
+                    Thread.Sleep(WAIT_INTERVAL_MS);
                 }
                 
                 // As in Thread_DeleteSession, completion fires first and any delete failure is
@@ -2012,7 +2012,7 @@ namespace VSM
                 // Waits up to 1000 × 10 ms (about 10 s) for the worker to notice the cancel.
                 while (PlaybackWorker.IsBusy && (++loop) < 1000)
                 {
-                    Thread.Sleep(PLAYBACK_FRAME_PER_SECOND);
+                    Thread.Sleep(WAIT_INTERVAL_MS);
                 }
                 if (loop >= 1000)
                 {
@@ -2068,7 +2068,7 @@ namespace VSM
             PlaybackArgs args = (PlaybackArgs)e.Argument;
 
             // Each playback step covers 100 ms of summary time. This matches 10 frames per second.
-            TimeSpan defaultFrameFeild = TimeSpan.FromMilliseconds(100);
+            TimeSpan defaultFrameField = TimeSpan.FromMilliseconds(100);
             TimeSpan playFrameValue = TimeSpan.FromMilliseconds(Convert.ToDouble(args.StartTimeSec));
             // The end of playback is the summary length stored when meta parsing completed. The
             // value is in milliseconds.
@@ -2104,7 +2104,7 @@ namespace VSM
                     {
                         isSet = true;
                     }
-                    else if (PlaybackAutoResetEvent.WaitOne(defaultFrameFeild, true))
+                    else if (PlaybackAutoResetEvent.WaitOne(defaultFrameField, true))
                     {
                         isSet = true;
                         endTime = DateTime.Now;
@@ -2167,7 +2167,7 @@ namespace VSM
                         {
                             isWaitBuffering = true;
                         }
-                        Thread.Sleep(10);
+                        Thread.Sleep(WAIT_INTERVAL_MS);
                     }
                     if (PlaybackWorker.CancellationPending)
                     {
@@ -2181,18 +2181,18 @@ namespace VSM
                 {
                     // The frame came back faster than 100 ms, so the remaining time is slept to
                     // keep real-time pace. For example, a 30 ms response sleeps 70 ms.
-                    if (elapseTime < defaultFrameFeild)
+                    if (elapseTime < defaultFrameField)
                     {
-                        msSleepTime = Convert.ToInt32((defaultFrameFeild - elapseTime).TotalMilliseconds);
+                        msSleepTime = Convert.ToInt32((defaultFrameField - elapseTime).TotalMilliseconds);
                         // The speed is rounded to a whole number of steps. Speed 1 moves 100 ms
                         // forward, -1 moves 100 ms back, and values that round to 0 leave the
                         // position in place.
-                        playFrameValue += TimeSpan.FromTicks(defaultFrameFeild.Ticks * Convert.ToInt32(args.Speed));
+                        playFrameValue += TimeSpan.FromTicks(defaultFrameField.Ticks * Convert.ToInt32(args.Speed));
                         Thread.Sleep(msSleepTime);
                     }
                     else
                     {
-                        playFrameValue += TimeSpan.FromTicks(defaultFrameFeild.Ticks * Convert.ToInt32(args.Speed));
+                        playFrameValue += TimeSpan.FromTicks(defaultFrameField.Ticks * Convert.ToInt32(args.Speed));
                     }
                 }
 
@@ -2248,7 +2248,7 @@ namespace VSM
                 // throws while the worker is busy.
                 while (PlaybackWorker.IsBusy && (++loop) < 1000)
                 {
-                    Thread.Sleep(PLAYBACK_FRAME_PER_SECOND);
+                    Thread.Sleep(WAIT_INTERVAL_MS);
                 }
             }
             if (loop < 1000)
@@ -2302,13 +2302,13 @@ namespace VSM
             CurrentSessionInfo.CameraNumber = cameraNum.ToString();
             CurrentSessionInfo.OverlapTrackId = overlapTrackId;
 
-            string starTimeStr = VideoSummaryUtil.GetStringOfDateTime(CurrentSessionInfo.OriginTimeInfo.StartTime);
+            string startTimeStr = VideoSummaryUtil.GetStringOfDateTime(CurrentSessionInfo.OriginTimeInfo.StartTime);
             string endTimeStr = VideoSummaryUtil.GetStringOfDateTime(CurrentSessionInfo.OriginTimeInfo.EndTime);
 
-            string originCameraDirPaht = string.Format("{0}{1}\\", OriginalDirInfo.FullName, VideoSummaryUtil.GetCameraDirName(cameraNum.ToString()));
+            string originCameraDirPath = string.Format("{0}{1}\\", OriginalDirInfo.FullName, VideoSummaryUtil.GetCameraDirName(cameraNum.ToString()));
             string saveCameraDirPath = string.Format("{0}{1}\\", VideoSummaryDirInfo.FullName, VideoSummaryUtil.GetCameraDirName(cameraNum.ToString()));
 
-            OriginalCamDirInfo = VideoSummaryUtil.CheckDirPath(originCameraDirPaht);
+            OriginalCamDirInfo = VideoSummaryUtil.CheckDirPath(originCameraDirPath);
             if (OriginalCamDirInfo == null)
             {
                 Trace.WriteLine("[VSM][CreateSession] OriginalCamDirInfo is null!");
@@ -2353,9 +2353,9 @@ namespace VSM
 
             // The order number tells apart sessions with the same camera, span and overlap id. The
             // name becomes camera_start_end_overlap_order.
-            int sessionOrderNum = VideoSummaryUtil.GetSessionOrderNum(SessionCamDirInfo, starTimeStr, endTimeStr, overlapTrackIdDirName);
+            int sessionOrderNum = VideoSummaryUtil.GetSessionOrderNum(SessionCamDirInfo, startTimeStr, endTimeStr, overlapTrackIdDirName);
 
-            CurrentSessionInfo.SessionName = string.Format("{0}_{1}_{2}_{3}_{4}", VideoSummaryUtil.GetCameraDirName(cameraNum.ToString()), starTimeStr, endTimeStr, overlapTrackIdDirName, sessionOrderNum);
+            CurrentSessionInfo.SessionName = string.Format("{0}_{1}_{2}_{3}_{4}", VideoSummaryUtil.GetCameraDirName(cameraNum.ToString()), startTimeStr, endTimeStr, overlapTrackIdDirName, sessionOrderNum);
             sessionName = CurrentSessionInfo.SessionName;
 
             string currSessionDirPath = string.Format("{0}{1}\\", SessionCamDirInfo.FullName, CurrentSessionInfo.SessionName);
@@ -2426,13 +2426,13 @@ namespace VSM
             CurrentSessionInfo.CameraNumber = cameraNum;
             CurrentSessionInfo.OverlapTrackId = overlapTrackId;
 
-            string starTimeStr = VideoSummaryUtil.GetStringOfDateTime(CurrentSessionInfo.OriginTimeInfo.StartTime);
+            string startTimeStr = VideoSummaryUtil.GetStringOfDateTime(CurrentSessionInfo.OriginTimeInfo.StartTime);
             string endTimeStr = VideoSummaryUtil.GetStringOfDateTime(CurrentSessionInfo.OriginTimeInfo.EndTime);
 
-            string originCameraDirPaht = string.Format("{0}{1}\\", OriginalDirInfo.FullName, VideoSummaryUtil.GetCameraDirName(cameraNum));
+            string originCameraDirPath = string.Format("{0}{1}\\", OriginalDirInfo.FullName, VideoSummaryUtil.GetCameraDirName(cameraNum));
             string saveCameraDirPath = string.Format("{0}{1}\\", VideoSummaryDirInfo.FullName, VideoSummaryUtil.GetCameraDirName(cameraNum));
 
-            OriginalCamDirInfo = VideoSummaryUtil.CheckDirPath(originCameraDirPaht);
+            OriginalCamDirInfo = VideoSummaryUtil.CheckDirPath(originCameraDirPath);
             if (OriginalCamDirInfo == null)
             {
                 Trace.WriteLine("[VSM][CreateSession] OriginalCamDirInfo is null!");
@@ -2475,9 +2475,9 @@ namespace VSM
             }
 
 
-            int sessionOrderNum = VideoSummaryUtil.GetSessionOrderNum(SessionCamDirInfo, starTimeStr, endTimeStr, overlapTrackIdDirName);
+            int sessionOrderNum = VideoSummaryUtil.GetSessionOrderNum(SessionCamDirInfo, startTimeStr, endTimeStr, overlapTrackIdDirName);
 
-            CurrentSessionInfo.SessionName = string.Format("{0}_{1}_{2}_{3}_{4}", VideoSummaryUtil.GetCameraDirName(cameraNum), starTimeStr, endTimeStr, overlapTrackIdDirName, sessionOrderNum);
+            CurrentSessionInfo.SessionName = string.Format("{0}_{1}_{2}_{3}_{4}", VideoSummaryUtil.GetCameraDirName(cameraNum), startTimeStr, endTimeStr, overlapTrackIdDirName, sessionOrderNum);
             sessionName = CurrentSessionInfo.SessionName;
 
             string currSessionDirPath = string.Format("{0}{1}\\", SessionCamDirInfo.FullName, CurrentSessionInfo.SessionName);
@@ -2554,16 +2554,16 @@ namespace VSM
                 return ResultCode.ERROR_FAIL;
             }
 
-            string saveDirPath = string.Format("{0}{1}\\", OriginalDirInfo.FullName, VideoSummaryUtil.GetCameraDirName(cameraNum));
-            string originDirPath = string.Format("{0}{1}\\", VideoSummaryDirInfo.FullName, VideoSummaryUtil.GetCameraDirName(cameraNum));
+            string originCameraDirPath = string.Format("{0}{1}\\", OriginalDirInfo.FullName, VideoSummaryUtil.GetCameraDirName(cameraNum));
+            string saveCameraDirPath = string.Format("{0}{1}\\", VideoSummaryDirInfo.FullName, VideoSummaryUtil.GetCameraDirName(cameraNum));
 
-            OriginalCamDirInfo = VideoSummaryUtil.CheckDirPath(saveDirPath);
+            OriginalCamDirInfo = VideoSummaryUtil.CheckDirPath(originCameraDirPath);
             if (OriginalCamDirInfo == null)
             {
                 Trace.WriteLine("[VSM][SetSession] OriginalCamDirInfo is null! (sessionName" + sessionName + ")");
                 return ResultCode.ERROR_FAIL;
             }
-            SessionCamDirInfo = VideoSummaryUtil.CheckDirPath(originDirPath);
+            SessionCamDirInfo = VideoSummaryUtil.CheckDirPath(saveCameraDirPath);
             if (SessionCamDirInfo == null)
             {
                 Trace.WriteLine("[VSM][SetSession] SessionCamDirInfo is null! (sessionName" + sessionName + ")");
