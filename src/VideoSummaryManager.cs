@@ -723,7 +723,7 @@ namespace VSM
             catch (Exception ex)
             {
                 Trace.WriteLine("[VSM][CompleteMetaCallback][VSWGetChunk] " + ex.ToString());
-                CallbackErrorfromVSL?.Invoke(ResultCode.ERROR_FAIL, string.Format("[VSM][CompleteMetaCallback][VSWGetChunk] " + ex.ToString()));
+                CallbackErrorfromVSL?.Invoke(ResultCode.ERROR_FAIL, "[VSM][CompleteMetaCallback][VSWGetChunk] " + ex.ToString());
                 return;
             }
 
@@ -748,7 +748,7 @@ namespace VSM
                 catch (Exception ex)
                 {
                     Trace.WriteLine("[VSM][CompleteMetaCallback][SendVideoFile][MakeChunkList] " + ex.ToString());
-                    CallbackErrorfromVSL?.Invoke(ResultCode.ERROR_FAIL, string.Format("[VSM][CompleteMetaCallback][SendVideoFile][MakeChunkList] " + ex.ToString()));
+                    CallbackErrorfromVSL?.Invoke(ResultCode.ERROR_FAIL, "[VSM][CompleteMetaCallback][SendVideoFile][MakeChunkList] " + ex.ToString());
                     return;
                 }
 
@@ -777,7 +777,7 @@ namespace VSM
                     catch (Exception ex)
                     {
                         Trace.WriteLine("[VSM][CompleteMetaCallback][SendVideoFile][SendCacheVideoFile][GetFilePathList] " + ex.ToString());
-                        CallbackErrorfromVSL?.Invoke(ResultCode.ERROR_FAIL, string.Format("[VSM][CompleteMetaCallback][SendVideoFile][SendCacheVideoFile][GetFilePathList] " + ex.ToString()));
+                        CallbackErrorfromVSL?.Invoke(ResultCode.ERROR_FAIL, "[VSM][CompleteMetaCallback][SendVideoFile][SendCacheVideoFile][GetFilePathList] " + ex.ToString());
                         return;
                     }
                     try
@@ -804,14 +804,14 @@ namespace VSM
                     catch (Exception ex)
                     {
                         Trace.WriteLine("[VSM][CompleteMetaCallback][SendVideoFile][SendCacheVideoFile][VSWAddVideoFile] " + ex.ToString());
-                        CallbackErrorfromVSL?.Invoke(ResultCode.ERROR_FAIL, string.Format("[VSM][CompleteMetaCallback][SendVideoFile][SendCacheVideoFile][VSWAddVideoFile] " + ex.ToString()));
+                        CallbackErrorfromVSL?.Invoke(ResultCode.ERROR_FAIL, "[VSM][CompleteMetaCallback][SendVideoFile][SendCacheVideoFile][VSWAddVideoFile] " + ex.ToString());
                         return;
                     }
                 }
                 catch (Exception ex)
                 {
                     Trace.WriteLine("[VSM][CompleteMetaCallback][SendVideoFile][SendCacheVideoFile] " + ex.ToString());
-                    CallbackErrorfromVSL?.Invoke(ResultCode.ERROR_FAIL, string.Format("[VSM][CompleteMetaCallback][SendVideoFile][SendCacheVideoFile] " + ex.ToString()));
+                    CallbackErrorfromVSL?.Invoke(ResultCode.ERROR_FAIL, "[VSM][CompleteMetaCallback][SendVideoFile][SendCacheVideoFile] " + ex.ToString());
                     return;
                 }
 
@@ -845,14 +845,14 @@ namespace VSM
                 catch (Exception ex)
                 {
                     Trace.WriteLine("[VSM][CompleteMetaCallback][SendVideoFile][RequestVideoList] " + ex.ToString());
-                    CallbackErrorfromVSL?.Invoke(ResultCode.ERROR_FAIL, string.Format("[VSM][CompleteMetaCallback][SendVideoFile][RequestVideoList] " + ex.ToString()));
+                    CallbackErrorfromVSL?.Invoke(ResultCode.ERROR_FAIL, "[VSM][CompleteMetaCallback][SendVideoFile][RequestVideoList] " + ex.ToString());
                     return;
                 }
             }
             catch (Exception ex)
             {
                 Trace.WriteLine("[VSM][CompleteMetaCallback][SendVideoFile] " + ex.ToString());
-                CallbackErrorfromVSL?.Invoke(ResultCode.ERROR_FAIL, string.Format("[VSM][CompleteMetaCallback][SendVideoFile] " + ex.ToString()));
+                CallbackErrorfromVSL?.Invoke(ResultCode.ERROR_FAIL, "[VSM][CompleteMetaCallback][SendVideoFile] " + ex.ToString());
                 return;
             }
 
@@ -926,7 +926,7 @@ namespace VSM
             catch (Exception ex)
             {
                 Trace.WriteLine("[VSM][CompleteMetaCallback][VSWGetSummaryLength] " + ex.ToString());
-                CallbackErrorfromVSL?.Invoke(ResultCode.ERROR_FAIL, string.Format("[VSM][CompleteMetaCallback][VSWGetSummaryLength] " + ex.ToString()));
+                CallbackErrorfromVSL?.Invoke(ResultCode.ERROR_FAIL, "[VSM][CompleteMetaCallback][VSWGetSummaryLength] " + ex.ToString());
                 return;
             }
 
@@ -944,7 +944,7 @@ namespace VSM
             catch (Exception ex)
             {
                 Trace.WriteLine("[VSM][CompleteMetaCallback][SaveCurrentSessionInfo] " + ex.ToString());
-                CallbackErrorfromVSL?.Invoke(ResultCode.ERROR_FAIL, string.Format("[VSM][CompleteMetaCallback][SaveCurrentSessionInfo] " + ex.ToString()));
+                CallbackErrorfromVSL?.Invoke(ResultCode.ERROR_FAIL, "[VSM][CompleteMetaCallback][SaveCurrentSessionInfo] " + ex.ToString());
                 return;
             }
         }
@@ -961,7 +961,7 @@ namespace VSM
                 // Progress is read as milliseconds of summary produced. Playback leaves BUFFERING
                 // once production reaches the point set in PlaybackWorker_DoWork. For example, a
                 // stall at 30000 ms with speed 1 leaves buffering at 40000 ms.
-                TimeSpan ProgressTimeSpanValue = TimeSpan.FromMilliseconds(Convert.ToSingle(progress));
+                TimeSpan ProgressTimeSpanValue = TimeSpan.FromMilliseconds(progress);
 
                 if (EscapeBufferingProgressValue <= ProgressTimeSpanValue)
                 {
@@ -1146,7 +1146,7 @@ namespace VSM
             // any session was opened.
             if (this.CurrentSessionDirInfo == null)
             {
-                Trace.WriteLine("[VSM][SaveCurrentSessionInfo] " + "CurrentSessionDirInfo is null!");
+                Trace.WriteLine("[VSM][SaveCurrentSessionInfo] CurrentSessionDirInfo is null!");
                 return false;
             }
             if (this.CurrentSessionInfo != null)
@@ -1357,7 +1357,7 @@ namespace VSM
                 }
                 //하위 폴더가 없다면, 폴더 삭제 ( 폴더는 비어 있는 상태, 에러 안남!)
 
-                DirectoryInfo dirInfo = new DirectoryInfo(aszDirPath as string);
+                DirectoryInfo dirInfo = new DirectoryInfo(aszDirPath);
                 // Clears the folder's own attributes so a read-only folder can still be deleted.
                 dirInfo.Attributes = FileAttributes.Normal;
                 dirInfo.Delete(true);
@@ -1497,7 +1497,7 @@ namespace VSM
                     File.Copy(f.FullName, destFile, true);
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 return false;
             }
@@ -2069,10 +2069,10 @@ namespace VSM
 
             // Each playback step covers 100 ms of summary time. This matches 10 frames per second.
             TimeSpan defaultFrameField = TimeSpan.FromMilliseconds(100);
-            TimeSpan playFrameValue = TimeSpan.FromMilliseconds(Convert.ToDouble(args.StartTimeSec));
+            TimeSpan playFrameValue = TimeSpan.FromMilliseconds(args.StartTimeSec);
             // The end of playback is the summary length stored when meta parsing completed. The
             // value is in milliseconds.
-            TimeSpan playEndFrameValue = TimeSpan.FromMilliseconds(Convert.ToDouble(CurrentSessionInfo.SummaryLength));
+            TimeSpan playEndFrameValue = TimeSpan.FromMilliseconds(CurrentSessionInfo.SummaryLength);
 
             DateTime startTime = DateTime.Now;
             DateTime endTime = DateTime.Now;
@@ -2131,8 +2131,7 @@ namespace VSM
                     }
                 }
 
-                TimeSpan
-                    elapseTime = endTime - startTime;
+                TimeSpan elapseTime = endTime - startTime;
 
                 int msSleepTime;
 
@@ -2146,7 +2145,7 @@ namespace VSM
                         // milliseconds are ready. For example, speed 1 at 30000 ms waits until
                         // 40000. In reverse the escape point is 0, so the next progress report
                         // resumes at once.
-                        bufferingTimeSpan = TimeSpan.FromMilliseconds(SummaryProgressValue.TotalMilliseconds + Convert.ToSingle(BUFFERING_DURATION_MS * args.Speed));
+                        bufferingTimeSpan = TimeSpan.FromMilliseconds(SummaryProgressValue.TotalMilliseconds + BUFFERING_DURATION_MS * args.Speed);
                         EscapeBufferingProgressValue = bufferingTimeSpan;
                     }
                     else
@@ -2953,7 +2952,7 @@ namespace VSM
                     catch (Exception e)
                     {
                         Trace.WriteLine("[VSM][SetMetaDataInfo][File Move] " + e.ToString());
-                        CallbackErrorfromVSL?.Invoke(ResultCode.ERROR_FAIL, string.Format("[VSM][SetMetaDataInfo][File Move] " + e.ToString()));
+                        CallbackErrorfromVSL?.Invoke(ResultCode.ERROR_FAIL, "[VSM][SetMetaDataInfo][File Move] " + e.ToString());
                         return ResultCode.ERROR_FAIL;
                     }
                 }
@@ -3025,7 +3024,7 @@ namespace VSM
             catch (Exception e)
             {
                 Trace.WriteLine("[VSM][SetMetaDataInfo][Parsing Meta] " + e.ToString());
-                CallbackErrorfromVSL?.Invoke(ResultCode.ERROR_FAIL, string.Format("[VSM][SetMetaDataInfo][Parsing Meta] " + e.ToString()));
+                CallbackErrorfromVSL?.Invoke(ResultCode.ERROR_FAIL, "[VSM][SetMetaDataInfo][Parsing Meta] " + e.ToString());
                 return ResultCode.ERROR_FAIL;
             }
 
